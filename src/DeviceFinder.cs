@@ -235,7 +235,7 @@ namespace Obbelix.Device.PulsarEthernet
         public bool Stop()
         {
             // Returns false when no search is running; otherwise the call blocks until the thread
-            // leaves the running and waiting states.
+            // has ended.
             if (!Active) return false;
             try
             {
@@ -244,7 +244,7 @@ namespace Obbelix.Device.PulsarEthernet
                 // sockets and report state false.
                 worker.Abort();
 
-                while (Active)
+                while (worker.IsAlive)
                 {
                     // Pumps messages so that Invoke calls from the worker, which need the UI
                     // thread, can complete while this loop waits.
