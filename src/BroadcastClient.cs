@@ -19,6 +19,7 @@ namespace Obbelix.Device.PulsarEthernet
         {
             destAddress = new IPEndPoint(IPAddress.Broadcast, port);
             Interfaces = new List<UdpClient>();
+            SocketException bindError = null;
 
             // Создание UdpClient для каждой доступной сетевой карты
             foreach (NetworkInterface nIface in NetworkInterface.GetAllNetworkInterfaces())
@@ -50,10 +51,13 @@ namespace Obbelix.Device.PulsarEthernet
                         Interfaces.Add(client);
                         break;
                     }
-                    catch 
-                    { /* Можно игнорировать */ }
+                    catch (SocketException se)
+                    { bindError = se; }
                 }
             }
+
+            // When no adapter could be bound (the port is held by another program), the caller gets the error.
+            if (Interfaces.Count == 0 && bindError != null) throw bindError;
         }
 
         /// <summary>Отправить широковещательный пакет.</summary>

@@ -104,8 +104,8 @@ namespace Obbelix.Device.PulsarEthernet
 
             try
             {
-                // Binding to the port on each adapter can throw here; such failures are swallowed
-                // inside the client, and adapters that fail are left out.
+                // Adapters that fail to bind to the port are left out; only when none binds does the
+                // client throw its bind error here.
                 BroadcastClient client = new BroadcastClient(dgramPort);
                 IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, dgramPort);
 

@@ -74,8 +74,21 @@ namespace Obbelix.Device.PulsarEthernet.Tests
                     .Invoke(List, new object[] { new KeyEventArgs(Keys.F5) }),
                 () => List.ContextMenuStrip.Items[0].PerformClick() })
             {
-                WaitFor(() => OnUi(() => { bool idle = Finder == null; if (idle) press(); return idle; }));
+                WhenIdle(press);
                 WaitFor(() => MessageText == "Нет доступа к локальной сети!");
+                OnUi(CloseMessageBox);
+            }
+        }
+
+        [Test]
+        public void ManualSearchReportsPortInUse()
+        {
+            // Another program holds port 9999 on every address without SO_REUSEADDR (which Mono sets
+            // unless ExclusiveAddressUse is on), so no adapter can be bound.
+            using (UdpClient other = new UdpClient(AddressFamily.InterNetwork) { ExclusiveAddressUse = true })
+            {
+                WhenIdle(() => { other.Client.Bind(new IPEndPoint(IPAddress.Any, 9999)); List.ContextMenuStrip.Items[0].PerformClick(); });
+                WaitFor(() => MessageText == "Порт 9999 используется в другой программе!");
                 OnUi(CloseMessageBox);
             }
         }
@@ -159,6 +172,12 @@ namespace Obbelix.Device.PulsarEthernet.Tests
         T OnUi<T>(Func<T> action)
         {
             return (T)form.Invoke(action);
+        }
+
+        /// <summary>Runs start on the UI thread once no search is running.</summary>
+        void WhenIdle(Action start)
+        {
+            WaitFor(() => OnUi(() => { bool idle = Finder == null; if (idle) start(); return idle; }));
         }
 
         static void WaitFor(Func<bool> condition)
