@@ -146,8 +146,8 @@ namespace Obbelix.Device.PulsarEthernet
 
                                     // Удаление подряд идущих пробелов
                                     string[] spl = data.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                                    // Rejoins the pieces with single spaces, so "A   B" becomes "A
-                                    // B"; a space next to a CR is kept.
+                                    // Rejoins the pieces with single spaces, so "A   B" becomes
+                                    // "A B"; a space next to a CR is kept.
                                     data = string.Empty;
                                     for (int j = 0; j < spl.Length; j++)
                                     {
