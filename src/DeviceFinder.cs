@@ -137,7 +137,6 @@ namespace Obbelix.Device.PulsarEthernet
                                     // byte and a 6-byte MAC at offsets 3 to 8; the text follows
                                     // from offset 9.
                                     if (receive.Length < 9 || receive[0] != dgram[0] || receive[1] != dgram[1]) continue;
-                                    int proto = receive[2];
                                     byte[] mac = new byte[6];
                                     Array.Copy(receive, 3, mac, 0, 6);
                                     // The text part is read as code page 1251; a 9-byte reply
